@@ -1,5 +1,4 @@
 using Banditry.Screens.Logic;
-using Helpers;
 using System.Linq;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameMenus;
