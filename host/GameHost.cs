@@ -1,0 +1,166 @@
+// The game's part, written once for the example host and the tests: loads the module as the game does and turns
+// typed commands into the game's events and clicks, printing what the game would show.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.GameMenus;
+using TaleWorlds.Core;
+using TaleWorlds.Localization;
+using TaleWorlds.MountAndBlade;
+using TaleWorlds.ObjectSystem;
+
+namespace Banditry.Host
+{
+    public class GameHost
+    {
+        public MBSubModuleBase SubModule { get; }
+        public CampaignGameStarter Starter { get; private set; }
+
+        /// <summary>
+        /// Reads the module's SubModule.xml, loads its DLL, creates its sub-module and runs it up to the main menu.
+        /// </summary>
+        public GameHost(string moduleFolder)
+        {
+            var module = XElement.Load(Path.Combine(moduleFolder, "SubModule.xml"));
+            var subModule = module.Element("SubModules").Element("SubModule");
+            var dll = Path.GetFullPath(Path.Combine(moduleFolder, "bin", "Win64_Shipping_Client", Value(subModule, "DLLName")));
+            SubModule = (MBSubModuleBase)Activator.CreateInstance(Assembly.LoadFrom(dll).GetType(Value(subModule, "SubModuleClassType"), true));
+            Hero.MainHero = new Hero("Player");
+            MobileParty.MainParty = MobileParty.Create("main");
+            MobileParty.MainParty.LeaderHero = Hero.MainHero;
+            SubModule.OnSubModuleLoad();
+            Console.WriteLine("Loaded module " + Value(module, "Name") + ": " + SubModule.GetType().FullName);
+            SubModule.OnBeforeInitialModuleScreenSetAsRoot();
+            Console.WriteLine("Main menu");
+        }
+
+        public void Run(string line)
+        {
+            var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                return;
+            try
+            {
+                Execute(words);
+            }
+            catch (Exception e)
+            {
+                while (e is TargetInvocationException && e.InnerException != null)
+                    e = e.InnerException;
+                Console.WriteLine("error: " + e.Message);
+            }
+        }
+
+        private void Execute(string[] words)
+        {
+            switch (words[0])
+            {
+                case "troop":
+                    MBObjectManager.Instance.RegisterObject(words[1], new CharacterObject(words[1], int.Parse(words[2])));
+                    break;
+                case "town":
+                    new Settlement(words[1]) { IsTown = true };
+                    break;
+                case "hideout":
+                    new Settlement(words[1]) { Hideout = new Hideout { IsInfested = true }, MapFaction = new Clan(new TextObject(words[2])) };
+                    break;
+                case "gangleader":
+                    var gangLeader = new Hero(words[1]) { IsGangLeader = true };
+                    gangLeader.SetRelation(Hero.MainHero, int.Parse(words[3]));
+                    Settlement.Find(words[2]).HeroesWithoutParty.Add(gangLeader);
+                    break;
+                case "party":
+                    var party = MobileParty.Create(words[1]);
+                    party.IsBandit = true;
+                    Settlement.Find(words[2]).Parties.Add(party);
+                    AddTroops(party.MemberRoster, words, 3);
+                    break;
+                case "main":
+                    AddTroops(MobileParty.MainParty.MemberRoster, words, 1);
+                    break;
+                case "prisoner":
+                    AddTroops(FindParty(words[1]).PrisonRoster, words, 2);
+                    break;
+                case "gold":
+                    Hero.MainHero.Gold = int.Parse(words[1]);
+                    break;
+                case "start":
+                    StartCampaign();
+                    break;
+                case "enter":
+                    var settlement = Settlement.Find(words[1]);
+                    Settlement.CurrentSettlement = settlement;
+                    settlement.Parties.Add(MobileParty.MainParty);
+                    Console.WriteLine("Entered " + settlement.StringId);
+                    CampaignEvents.SettlementEntered.Invoke(MobileParty.MainParty, settlement, Hero.MainHero);
+                    break;
+                case "leave":
+                    Settlement.CurrentSettlement.Parties.Remove(MobileParty.MainParty);
+                    Settlement.CurrentSettlement = null;
+                    break;
+                case "tick":
+                    for (var day = 0; day < int.Parse(words[1]); day++)
+                        CampaignEvents.DailyTickEvent.Invoke();
+                    break;
+                case "clear":
+                    Settlement.Find(words[1]).Hideout.IsInfested = false;
+                    break;
+                case "show":
+                    var shown = FindParty(words[1]);
+                    Console.WriteLine(shown.StringId + " members: " + Describe(shown.MemberRoster) + "; prisoners: " + Describe(shown.PrisonRoster)
+                        + (shown.IsMainParty ? "; gold: " + Hero.MainHero.Gold : ""));
+                    break;
+                case "menu":
+                    foreach (var option in MenuOptions().Where(option => option.Condition(new MenuCallbackArgs())))
+                        Console.WriteLine(option.Id + ": " + option.Text);
+                    break;
+                case "option":
+                    MenuOptions().Single(option => option.Id == words[1]).Consequence(new MenuCallbackArgs());
+                    break;
+                default:
+                    Console.WriteLine("unknown command: " + words[0]);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A new campaign: the sub-module adds its behaviours, each registers its events, then the session launches.
+        /// </summary>
+        private void StartCampaign()
+        {
+            Starter = new CampaignGameStarter();
+            SubModule.OnGameStart(new Game(new Campaign()), Starter);
+            Starter.CampaignBehaviors.ForEach(behavior => behavior.RegisterEvents());
+            Console.WriteLine("Campaign started: " + string.Join(", ", Starter.CampaignBehaviors.Select(behavior => behavior.GetType().Name)));
+            CampaignEvents.OnSessionLaunchedEvent.Invoke(Starter);
+        }
+
+        // The current settlement's menu: the town menu in a town, the hideout menu in a hideout.
+        private IEnumerable<GameMenuOption> MenuOptions()
+        {
+            var menuId = Settlement.CurrentSettlement.IsTown ? "town" : "hideout_place";
+            return Starter.MenuOptions.Where(option => option.MenuId == menuId);
+        }
+
+        private static void AddTroops(TroopRoster roster, string[] words, int first)
+        {
+            for (var i = first; i + 1 < words.Length; i += 2)
+            {
+                var troop = MBObjectManager.Instance.GetObject<CharacterObject>(words[i]) ?? throw new ArgumentException("unknown troop " + words[i]);
+                roster.AddToCounts(troop, int.Parse(words[i + 1]));
+            }
+        }
+
+        private static MobileParty FindParty(string id) =>
+            MobileParty.All.FindLast(party => party.StringId == id) ?? throw new ArgumentException("unknown party " + id);
+
+        private static string Describe(TroopRoster roster) =>
+            roster.TotalManCount == 0 ? "none" : string.Join(", ", roster.Select(element => element.Character.StringId + " x" + element.Number));
+
+        private static string Value(XElement element, string name) => element.Element(name).Attribute("value").Value;
+    }
+}
