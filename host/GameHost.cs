@@ -120,6 +120,20 @@ namespace Banditry.Host
                     break;
                 case "option":
                     MenuOptions().Single(option => option.Id == words[1]).Consequence(new MenuCallbackArgs());
+                    ShowPartyScreen();
+                    break;
+                case "move":
+                    PartyScreen().MoveTroop(Troop(words[1]), int.Parse(words[2]));
+                    ShowPartyScreen();
+                    break;
+                case "done":
+                    PartyScreen().DoneLogic();
+                    Console.WriteLine(PartyScreenManager.MyPartyScreenLogic == null ? "Party screen closed" : "Party screen stays open");
+                    break;
+                case "cancel":
+                    PartyScreen();
+                    PartyScreenManager.MyPartyScreenLogic = null;
+                    Console.WriteLine("Party screen closed");
                     break;
                 default:
                     Console.WriteLine("unknown command: " + words[0]);
@@ -149,10 +163,22 @@ namespace Banditry.Host
         private static void AddTroops(TroopRoster roster, string[] words, int first)
         {
             for (var i = first; i + 1 < words.Length; i += 2)
-            {
-                var troop = MBObjectManager.Instance.GetObject<CharacterObject>(words[i]) ?? throw new ArgumentException("unknown troop " + words[i]);
-                roster.AddToCounts(troop, int.Parse(words[i + 1]));
-            }
+                roster.AddToCounts(Troop(words[i]), int.Parse(words[i + 1]));
+        }
+
+        private static CharacterObject Troop(string id) =>
+            MBObjectManager.Instance.GetObject<CharacterObject>(id) ?? throw new ArgumentException("unknown troop " + id);
+
+        private static PartyScreenLogic PartyScreen() =>
+            PartyScreenManager.MyPartyScreenLogic ?? throw new InvalidOperationException("no party screen is open");
+
+        // Left is the pool being recruited from, right is the player's party.
+        private static void ShowPartyScreen()
+        {
+            var screen = PartyScreenManager.MyPartyScreenLogic;
+            if (screen != null)
+                Console.WriteLine("Party screen: left " + Describe(screen.MemberRosters[0]) + "; right " + Describe(screen.MemberRosters[1])
+                    + "; gold change " + screen.PartyGoldChangeAmount);
         }
 
         private static MobileParty FindParty(string id) =>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Banditry.Host;
 using TaleWorlds.CampaignSystem;
 using Xunit;
@@ -108,6 +109,70 @@ namespace Banditry.Tests
             host = Start(Deactivate);
             Assert.Contains("Campaign started: BanditryMenuBehavior, BanditryHideoutBehavior, BanditryTownBehavior, BanditryDeactivationBehavior",
                 Run(host, "start"));
+        }
+
+        // Opens the option's party screen, reads the pool on its left and leaves without Done.
+        private static string Pool(GameHost host, string option)
+        {
+            host.Run("option " + option);
+            var pool = PartyScreenManager.MyPartyScreenLogic.MemberRosters[0];
+            host.Run("cancel");
+            return string.Join(", ", pool.Select(element => element.Character.StringId + " x" + element.Number)) + " = " + pool.TotalManCount;
+        }
+
+        [Fact]
+        public void J5_HideoutPoolIsMadeOnFirstEntryGrowsDailyUnderTheCapAndIsDroppedWhenCleared()
+        {
+            var host = Start(null, "troop j5_bandit 1", "troop j5_thug 1", "troop j5_looter 0", "hideout j5_hideout Looters",
+                "party j5_party j5_hideout j5_bandit 12 j5_thug 4 j5_looter 7", "main j5_bandit 10", "start", "enter j5_hideout");
+            // 23 bandits at 2: 12 give 2, 4 give none, 7 give 1; the player's party is not counted.
+            Assert.Equal("j5_bandit x2, j5_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
+            Run(host, "tick 1");
+            Assert.EndsWith(" = 4", Pool(host, "hideout_inspect_menu"));
+            Run(host, "tick 1");
+            Assert.EndsWith(" = 4", Pool(host, "hideout_inspect_menu"));
+            Assert.Contains("error: The given key 'j5_hideout' was not present", Run(host, "clear j5_hideout", "tick 1", "option hideout_inspect_menu"));
+            Run(host, "enter j5_hideout");
+            Assert.Equal("j5_bandit x2, j5_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
+        }
+
+        [Fact]
+        public void J6_TownPoolComesFromGangLeadersByRelationAndGrowsDaily()
+        {
+            var host = Start(null, "troop looter 0", "town j6_town", "gangleader Gus j6_town 40", "gangleader Neg j6_town -5",
+                "start", "enter j6_town");
+            Assert.Equal("looter x4 = 4", Pool(host, "town_recruit_menu"));
+            // The cap becomes 4 + 1 (relation 5) + 6 (relation 90); each of the three adds one a day while under it.
+            Run(host, "gangleader Low j6_town 5", "gangleader Ally j6_town 90", "tick 1");
+            Assert.Equal("looter x7 = 7", Pool(host, "town_recruit_menu"));
+            Run(host, "tick 2");
+            Assert.Equal("looter x11 = 11", Pool(host, "town_recruit_menu"));
+        }
+
+        [Fact]
+        public void J7_MenusOfferRecruitingOverTheCurrentSettlementsPool()
+        {
+            var host = Start(null, "troop looter 0", "troop j7_bandit 1", "town j7_town", "gangleader Gus j7_town 0",
+                "hideout j7_hideout Looters", "party j7_party j7_hideout j7_bandit 10", "main j7_bandit 1", "start");
+            Assert.Equal("Entered j7_town\ntown_recruit_menu: Recruit from gangleaders\nParty screen: left looter x1; right j7_bandit x1; gold change 0\n",
+                Run(host, "enter j7_town", "menu", "option town_recruit_menu").Replace("\r", ""));
+            Assert.Equal("Party screen closed\nEntered j7_hideout\nhideout_inspect_menu: Recruits bandits\nParty screen: left j7_bandit x2; right j7_bandit x1; gold change 0\n",
+                Run(host, "cancel", "leave", "enter j7_hideout", "menu", "option hideout_inspect_menu").Replace("\r", ""));
+        }
+
+        [Fact]
+        public void J8_RecruitingChargesTheCostAndDoneWritesThePoolBack()
+        {
+            var host = Start(null, "troop looter 1", "troop j8_bandit 2", "town j8_town", "gangleader Gus j8_town 40",
+                "gangleader Zed j8_town 0", "hideout j8_hideout Looters", "party j8_party j8_hideout j8_bandit 10", "gold 100",
+                "start", "enter j8_town");
+            Assert.Contains("left looter x3; right looter x2; gold change -60", Run(host, "option town_recruit_menu", "move looter 2", "cancel"));
+            Assert.Equal("looter x5 = 5", Pool(host, "town_recruit_menu"));
+            Run(host, "option town_recruit_menu", "move looter 2", "done");
+            Assert.Equal("looter x3 = 3", Pool(host, "town_recruit_menu"));
+            Run(host, "leave", "enter j8_hideout", "option hideout_inspect_menu", "move j8_bandit 1", "done");
+            Assert.Equal("j8_bandit x1 = 1", Pool(host, "hideout_inspect_menu"));
+            Assert.Equal("main members: looter x2, j8_bandit x1; prisoners: none; gold: -10\n", Run(host, "show main").Replace("\r", ""));
         }
 
         [Fact]
