@@ -12,6 +12,7 @@ using TaleWorlds.Core;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
+using TaleWorlds.SaveSystem;
 
 namespace Banditry.Host
 {
@@ -89,7 +90,17 @@ namespace Banditry.Host
                     Hero.MainHero.Gold = int.Parse(words[1]);
                     break;
                 case "start":
-                    StartCampaign();
+                    StartCampaign(null);
+                    break;
+                case "save":
+                    var save = new XElement("Save");
+                    var store = new SaveData(save, false);
+                    Starter.CampaignBehaviors.ForEach(behavior => behavior.SyncData(store));
+                    save.Save(words[1]);
+                    Console.WriteLine("Saved " + words[1]);
+                    break;
+                case "load":
+                    StartCampaign(XElement.Load(words[1]));
                     break;
                 case "enter":
                     var settlement = Settlement.Find(words[1]);
@@ -142,12 +153,18 @@ namespace Banditry.Host
         }
 
         /// <summary>
-        /// A new campaign: the sub-module adds its behaviours, each registers its events, then the session launches.
+        /// A new campaign, or a saved one whose data each behaviour syncs: the sub-module adds its behaviours, each
+        /// registers its events, then the session launches.
         /// </summary>
-        private void StartCampaign()
+        private void StartCampaign(XElement save)
         {
             Starter = new CampaignGameStarter();
             SubModule.OnGameStart(new Game(new Campaign()), Starter);
+            if (save != null)
+            {
+                var store = new SaveData(save, true);
+                Starter.CampaignBehaviors.ForEach(behavior => behavior.SyncData(store));
+            }
             Starter.CampaignBehaviors.ForEach(behavior => behavior.RegisterEvents());
             Console.WriteLine("Campaign started: " + string.Join(", ", Starter.CampaignBehaviors.Select(behavior => behavior.GetType().Name)));
             CampaignEvents.OnSessionLaunchedEvent.Invoke(Starter);

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Banditry.Host;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.SaveSystem;
 using Xunit;
 
 // The module's behaviours keep static state and the settings folder is one environment variable.
@@ -173,6 +176,22 @@ namespace Banditry.Tests
             Run(host, "leave", "enter j8_hideout", "option hideout_inspect_menu", "move j8_bandit 1", "done");
             Assert.Equal("j8_bandit x1 = 1", Pool(host, "hideout_inspect_menu"));
             Assert.Equal("main members: looter x2, j8_bandit x1; prisoners: none; gold: -10\n", Run(host, "show main").Replace("\r", ""));
+        }
+
+        [Fact]
+        public void J9_PoolsSurviveSaveAndLoadAndUndeclaredTypesAreRefused()
+        {
+            var file = Path.Combine(SettingsFolder, "j9.sav");
+            var host = Start(null, "troop looter 0", "troop j9_bandit 1", "town j9_town", "gangleader Gus j9_town 40",
+                "hideout j9_hideout Looters", "party j9_party j9_hideout j9_bandit 10", "start", "enter j9_town", "leave", "enter j9_hideout",
+                "save " + file, "option hideout_inspect_menu", "move j9_bandit 2", "done", "leave", "enter j9_town",
+                "option town_recruit_menu", "move looter 4", "done");
+            host = Start(null, "load " + file, "enter j9_town");
+            Assert.Equal("looter x4 = 4", Pool(host, "town_recruit_menu"));
+            Run(host, "leave", "enter j9_hideout");
+            Assert.Equal("j9_bandit x2 = 2", Pool(host, "hideout_inspect_menu"));
+            var undeclared = new List<int>();
+            Assert.Throws<InvalidOperationException>(() => new SaveData(new XElement("Save"), false).SyncData("key", ref undeclared));
         }
 
         [Fact]
