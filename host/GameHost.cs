@@ -9,6 +9,9 @@ using System.Xml.Linq;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.Core;
+using TaleWorlds.Engine.GauntletUI;
+using TaleWorlds.Engine.Screens;
+using TaleWorlds.GauntletUI.Data;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
@@ -33,6 +36,7 @@ namespace Banditry.Host
             Hero.MainHero = new Hero("Player");
             MobileParty.MainParty = MobileParty.Create("main");
             MobileParty.MainParty.LeaderHero = Hero.MainHero;
+            GauntletLayer.PrefabFolders.Add(Path.Combine(moduleFolder, "GUI", "Prefabs"));
             SubModule.OnSubModuleLoad();
             Console.WriteLine("Loaded module " + Value(module, "Name") + ": " + SubModule.GetType().FullName);
             SubModule.OnBeforeInitialModuleScreenSetAsRoot();
@@ -131,7 +135,7 @@ namespace Banditry.Host
                     break;
                 case "option":
                     MenuOptions().Single(option => option.Id == words[1]).Consequence(new MenuCallbackArgs());
-                    ShowPartyScreen();
+                    ShowScreens(false);
                     break;
                 case "move":
                     PartyScreen().MoveTroop(Troop(words[1]), int.Parse(words[2]));
@@ -140,6 +144,32 @@ namespace Banditry.Host
                 case "done":
                     PartyScreen().DoneLogic();
                     Console.WriteLine(PartyScreenManager.MyPartyScreenLogic == null ? "Party screen closed" : "Party screen stays open");
+                    break;
+                case "screen":
+                    var shownMovie = Movie();
+                    foreach (var widget in shownMovie.Prefab.Descendants())
+                    {
+                        if (widget.Attribute("Command.Click") != null)
+                            Console.WriteLine("[" + widget.Attribute("Command.Click").Value + "]");
+                        var text = (string)widget.Attribute("Text");
+                        if (text != null)
+                            Console.WriteLine(text.StartsWith("@") ? shownMovie.DataSource.GetType().GetProperty(text.Substring(1)).GetValue(shownMovie.DataSource) : text);
+                    }
+                    break;
+                case "click":
+                    var movie = Movie();
+                    if (!movie.Prefab.Descendants().Any(widget => (string)widget.Attribute("Command.Click") == words[1]))
+                        throw new ArgumentException("no button " + words[1]);
+                    movie.DataSource.GetType().GetMethod(words[1], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(movie.DataSource, null);
+                    ShowScreens(true);
+                    break;
+                case "key":
+                    // The key is released on the focused layer for one frame.
+                    var input = ScreenManager.FocusedLayer.Input;
+                    input.ReleasedKey = words[1];
+                    ScreenManager.Tick(0.016f);
+                    input.ReleasedKey = null;
+                    ShowScreens(true);
                     break;
                 case "cancel":
                     PartyScreen();
@@ -197,6 +227,19 @@ namespace Banditry.Host
                 Console.WriteLine("Party screen: left " + Describe(screen.MemberRosters[0]) + "; right " + Describe(screen.MemberRosters[1])
                     + "; gold change " + screen.PartyGoldChangeAmount);
         }
+
+        private static void ShowScreens(bool showClosed)
+        {
+            ShowPartyScreen();
+            if (ScreenManager.TopScreen != null)
+                Console.WriteLine("Screen: " + ScreenManager.TopScreen.GetType().Name);
+            else if (showClosed)
+                Console.WriteLine("Screen closed");
+        }
+
+        private static GauntletMovie Movie() =>
+            ScreenManager.TopScreen?.Layers.Select(layer => layer.Movie).LastOrDefault(movie => movie != null)
+                ?? throw new InvalidOperationException("no screen is open");
 
         private static MobileParty FindParty(string id) =>
             MobileParty.All.FindLast(party => party.StringId == id) ?? throw new ArgumentException("unknown party " + id);

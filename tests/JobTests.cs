@@ -108,7 +108,7 @@ namespace Banditry.Tests
             var host = Start(null);
             Assert.Equal("Campaign started: BanditryMenuBehavior, BanditryHideoutBehavior, BanditryTownBehavior\n",
                 Run(host, "start").Replace("\r", ""));
-            Assert.Equal(2, host.Starter.MenuOptions.Count);
+            Assert.Equal(3, host.Starter.MenuOptions.Count);
             host = Start(Deactivate);
             Assert.Contains("Campaign started: BanditryMenuBehavior, BanditryHideoutBehavior, BanditryTownBehavior, BanditryDeactivationBehavior",
                 Run(host, "start"));
@@ -159,7 +159,7 @@ namespace Banditry.Tests
                 "hideout j7_hideout Looters", "party j7_party j7_hideout j7_bandit 10", "main j7_bandit 1", "start");
             Assert.Equal("Entered j7_town\ntown_recruit_menu: Recruit from gangleaders\nParty screen: left looter x1; right j7_bandit x1; gold change 0\n",
                 Run(host, "enter j7_town", "menu", "option town_recruit_menu").Replace("\r", ""));
-            Assert.Equal("Party screen closed\nEntered j7_hideout\nhideout_inspect_menu: Recruits bandits\nParty screen: left j7_bandit x2; right j7_bandit x1; gold change 0\n",
+            Assert.Equal("Party screen closed\nEntered j7_hideout\nhideout_inspect_menu: Recruits bandits\nhideout_screen_menu: Inspect hideout\nParty screen: left j7_bandit x2; right j7_bandit x1; gold change 0\n",
                 Run(host, "cancel", "leave", "enter j7_hideout", "menu", "option hideout_inspect_menu").Replace("\r", ""));
         }
 
@@ -203,6 +203,19 @@ namespace Banditry.Tests
             Assert.Contains("Successfully removed mod data from current save!", Run(host, "start"));
             Assert.Equal("j10_party members: j10_keep x2; prisoners: j10_keep x1\nmain members: j10_keep x5; prisoners: none; gold: 0\n",
                 Run(host, "show j10_party", "show main").Replace("\r", ""));
+        }
+
+        [Fact]
+        public void J11_HideoutScreenShowsThePoolRecruitsAndCloses()
+        {
+            var host = Start(null, "troop j11_bandit 1", "hideout j11_hideout Sea_Raiders", "party j11_party j11_hideout j11_bandit 20",
+                "main j11_bandit 4", "start", "enter j11_hideout");
+            Assert.Contains("hideout_screen_menu: Inspect hideout", Run(host, "menu"));
+            Assert.Equal("Screen: HideoutScreen\nSea_Raiders\n4 recruits available.\n24 total troops currently in this hideout.\n"
+                + "[OpenRecruitScreenInHideout]\nRecruit\n[ExecuteDone]\nDone\n", Run(host, "option hideout_screen_menu", "screen").Replace("\r", ""));
+            Assert.Contains("Party screen: left j11_bandit x4; right j11_bandit x4", Run(host, "click OpenRecruitScreenInHideout", "cancel"));
+            Assert.EndsWith("Screen closed\n", Run(host, "key Exit").Replace("\r", ""));
+            Assert.EndsWith("Screen closed\n", Run(host, "option hideout_screen_menu", "click ExecuteDone").Replace("\r", ""));
         }
     }
 }

@@ -1,7 +1,9 @@
+using Banditry.Screens;
 using Banditry.Screens.Logic;
 using System.Linq;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameMenus;
+using TaleWorlds.Engine.Screens;
 
 namespace Banditry.Behaviors
 {
@@ -31,6 +33,14 @@ namespace Banditry.Behaviors
                     return true;
                 }, OnRecruitsBanditsClicked,
                 false, 1);
+
+            campaignGameStarter.AddGameMenuOption("hideout_place", "hideout_screen_menu", "Inspect hideout",
+                (args) => {
+                    args.optionLeaveType = GameMenuOption.LeaveType.Recruit;
+
+                    return true;
+                }, (args) => ScreenManager.PushScreen(new HideoutScreen()),
+                false, 2);
 
             campaignGameStarter.AddGameMenuOption("town", "town_recruit_menu", "Recruit from gangleaders",
                 (args) => {
