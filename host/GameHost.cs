@@ -244,7 +244,7 @@ namespace Banditry.Host
         private static MobileParty FindParty(string id) =>
             MobileParty.All.FindLast(party => party.StringId == id) ?? throw new ArgumentException("unknown party " + id);
 
-        private static string Describe(TroopRoster roster) =>
+        public static string Describe(TroopRoster roster) =>
             roster.TotalManCount == 0 ? "none" : string.Join(", ", roster.Select(element => element.Character.StringId + " x" + element.Number));
 
         private static string Value(XElement element, string name) => element.Element(name).Attribute("value").Value;

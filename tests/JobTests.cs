@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Xml.Linq;
 using Banditry.Host;
 using TaleWorlds.CampaignSystem;
@@ -120,7 +119,7 @@ namespace Banditry.Tests
             host.Run("option " + option);
             var pool = PartyScreenManager.MyPartyScreenLogic.MemberRosters[0];
             host.Run("cancel");
-            return string.Join(", ", pool.Select(element => element.Character.StringId + " x" + element.Number)) + " = " + pool.TotalManCount;
+            return GameHost.Describe(pool) + " = " + pool.TotalManCount;
         }
 
         [Fact]
