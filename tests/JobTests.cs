@@ -133,6 +133,9 @@ namespace Banditry.Tests
             Assert.EndsWith(" = 4", Pool(host, "hideout_inspect_menu"));
             Run(host, "tick 1");
             Assert.EndsWith(" = 4", Pool(host, "hideout_inspect_menu"));
+            // A new campaign in the same run starts from a new pool.
+            Run(host, "leave", "start", "enter j5_hideout");
+            Assert.Equal("j5_bandit x2, j5_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
             Assert.Contains("error: The given key 'j5_hideout' was not present", Run(host, "clear j5_hideout", "tick 1", "option hideout_inspect_menu"));
             Run(host, "enter j5_hideout");
             Assert.Equal("j5_bandit x2, j5_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
@@ -148,6 +151,8 @@ namespace Banditry.Tests
             Run(host, "gangleader Low j6_town 5", "gangleader Ally j6_town 90", "tick 1");
             Assert.Equal("looter x7 = 7", Pool(host, "town_recruit_menu"));
             Run(host, "tick 2");
+            Assert.Equal("looter x11 = 11", Pool(host, "town_recruit_menu"));
+            Run(host, "option town_recruit_menu", "move looter 5", "done", "leave", "start", "enter j6_town");
             Assert.Equal("looter x11 = 11", Pool(host, "town_recruit_menu"));
         }
 

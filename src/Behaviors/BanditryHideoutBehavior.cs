@@ -28,6 +28,12 @@ namespace Banditry.Behaviors
         public static HideoutData CurrentHideoutData =>
             _hideoutDataDict[Settlement.CurrentSettlement.StringId];
 
+        // Each campaign adds a new behavior and starts with no pools, until a save is synced.
+        public BanditryHideoutBehavior()
+        {
+            _hideoutDataDict = new Dictionary<string, HideoutData>();
+        }
+
         public override void RegisterEvents()
         {
             CampaignEvents.DailyTickEvent.AddNonSerializedListener(this, OnDailyTick);

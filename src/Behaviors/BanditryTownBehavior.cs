@@ -22,6 +22,12 @@ namespace Banditry.Behaviors
         public static TownData CurrentTownData =>
             _townDataDict[Settlement.CurrentSettlement.StringId];
 
+        // Each campaign adds a new behavior and starts with no pools, until a save is synced.
+        public BanditryTownBehavior()
+        {
+            _townDataDict = new Dictionary<string, TownData>();
+        }
+
         public override void RegisterEvents()
         {
             CampaignEvents.DailyTickEvent.AddNonSerializedListener(this, OnDailyTick);
