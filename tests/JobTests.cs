@@ -178,6 +178,7 @@ namespace Banditry.Tests
             Run(host, "option town_recruit_menu", "move looter 2", "done");
             Assert.Equal("looter x3 = 3", Pool(host, "town_recruit_menu"));
             Run(host, "leave", "enter j8_hideout", "option hideout_inspect_menu", "move j8_bandit 1", "done");
+            Assert.DoesNotContain(MobileParty.All, party => party.StringId == "Recruits");
             Assert.Equal("j8_bandit x1 = 1", Pool(host, "hideout_inspect_menu"));
             Assert.Equal("main members: looter x2, j8_bandit x1; prisoners: none; gold: -10\n", Run(host, "show main").Replace("\r", ""));
         }

@@ -171,6 +171,11 @@ namespace TaleWorlds.CampaignSystem
             return party;
         }
 
+        public void RemoveParty()
+        {
+            All.Remove(this);
+        }
+
         public void AddElementToMemberRoster(CharacterObject element, int numberToAdd, bool insertAtFront = false)
         {
             MemberRoster.AddToCounts(element, numberToAdd, insertAtFront);

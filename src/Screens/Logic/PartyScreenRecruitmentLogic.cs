@@ -17,6 +17,7 @@ namespace Banditry.Screens.Logic
         private static TroopRoster _originalRecruitmentPool;
         private static Type _recruitmentBehaviorType;
         private static TroopRoster _updatedTroopRoster;
+        private static MobileParty _recruitsParty;
 
         public static void Recruit(TroopRoster recruitmentRoster, Type recruitmentBehaviorType)
         {
@@ -26,7 +27,10 @@ namespace Banditry.Screens.Logic
             // moves keeps the pool as it was.
             _updatedTroopRoster = recruitmentRoster;
 
+            // The party of a screen left without Done goes now; Done removes its own.
+            _recruitsParty?.RemoveParty();
             MobileParty hideoutGarrisonParty = MobileParty.Create("Recruits");
+            _recruitsParty = hideoutGarrisonParty;
             hideoutGarrisonParty.Name = new TextObject("Recruits", null);
             // A temporary party carries the pool so the stock party screen can show it on the left
             // side.
@@ -83,6 +87,8 @@ namespace Banditry.Screens.Logic
             List<MobileParty> rigthParties)
         {
             UpdateRealRoster();
+            _recruitsParty.RemoveParty();
+            _recruitsParty = null;
             return true;
         }
 
