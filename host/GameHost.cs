@@ -88,7 +88,7 @@ namespace Banditry.Host
                     AddTroops(MobileParty.MainParty.MemberRoster, words, 1);
                     break;
                 case "prisoner":
-                    AddTroops(FindParty(words[1]).PrisonRoster, words, 2);
+                    AddTroops((Settlement.Find(words[1])?.Party ?? FindParty(words[1]).Party).PrisonRoster, words, 2);
                     break;
                 case "gold":
                     Hero.MainHero.Gold = int.Parse(words[1]);

@@ -19,9 +19,9 @@ namespace Banditry
 
         private void OnSessionLaunched(CampaignGameStarter campaignGameStarter)
         {
-            // Strips these troop IDs from every mobile party's members and prisoners so the save
-            // loads without the mod.
-            foreach (var party in MobileParty.All)
+            // Strips these troop IDs from the members and prisoners of every mobile party and
+            // settlement so the save loads without the mod.
+            foreach (var party in MobileParty.All.Select(mobileParty => mobileParty.Party).Concat(Settlement.All.Select(settlement => settlement.Party)))
             {
                 RemoveUnitIfPresent("ransacker", party);
                 RemoveUnitIfPresent("pillager", party);
@@ -32,9 +32,8 @@ namespace Banditry
             InformationManager.DisplayMessage(new InformationMessage("Successfully removed mod data from current save! You may now restart the game without the mod and continue your campaign safely.", Color.FromUint(65299u)));
         }
 
-        private static void RemoveUnitIfPresent(string troopID, MobileParty party)
+        private static void RemoveUnitIfPresent(string troopID, PartyBase party)
         {
-            // Only mobile party rosters are searched.
             if (party.MemberRoster.Contains(MBModUtils.GetCharacterObject(troopID)))
             {
                 party.MemberRoster.RemoveTroop(MBModUtils.GetCharacterObject(troopID), party.MemberRoster.GetTroopCount(MBModUtils.GetCharacterObject(troopID)));

@@ -204,10 +204,12 @@ namespace Banditry.Tests
         {
             var host = Start(Deactivate, "troop ransacker 2", "troop pillager 2", "troop scrimmager 2", "troop manslayer 3", "troop vandal 3",
                 "troop j10_keep 1", "town j10_town", "party j10_party j10_town ransacker 3 j10_keep 2 manslayer 1",
-                "prisoner j10_party vandal 4 pillager 1 j10_keep 1", "main scrimmager 2 j10_keep 5");
+                "prisoner j10_party vandal 4 pillager 1 j10_keep 1", "main scrimmager 2 j10_keep 5",
+                "prisoner j10_town vandal 2 j10_keep 3");
             Assert.Contains("Successfully removed mod data from current save!", Run(host, "start"));
             Assert.Equal("j10_party members: j10_keep x2; prisoners: j10_keep x1\nmain members: j10_keep x5; prisoners: none; gold: 0\n",
                 Run(host, "show j10_party", "show main").Replace("\r", ""));
+            Assert.Equal("j10_keep x3", GameHost.Describe(Settlement.Find("j10_town").Party.PrisonRoster));
         }
 
         [Fact]

@@ -145,6 +145,13 @@ namespace TaleWorlds.CampaignSystem
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
+    // The rosters of a mobile party or of a settlement (its garrison's home and its dungeon).
+    public class PartyBase
+    {
+        public TroopRoster MemberRoster { get; set; } = new TroopRoster();
+        public TroopRoster PrisonRoster { get; } = new TroopRoster();
+    }
+
     public class MobileParty
     {
         public static List<MobileParty> All { get; } = new List<MobileParty>();
@@ -152,8 +159,9 @@ namespace TaleWorlds.CampaignSystem
 
         public string StringId { get; }
         public TextObject Name { get; set; }
-        public TroopRoster MemberRoster { get; set; } = new TroopRoster();
-        public TroopRoster PrisonRoster { get; } = new TroopRoster();
+        public PartyBase Party { get; } = new PartyBase();
+        public TroopRoster MemberRoster { get => Party.MemberRoster; set => Party.MemberRoster = value; }
+        public TroopRoster PrisonRoster => Party.PrisonRoster;
         public bool IsMainParty => this == MainParty;
         public bool IsBandit { get; set; }
         public Hero LeaderHero { get; set; }
@@ -230,6 +238,7 @@ namespace TaleWorlds.CampaignSystem
         public bool IsTown { get; set; }
         public Hideout Hideout { get; set; }
         public Clan MapFaction { get; set; }
+        public PartyBase Party { get; } = new PartyBase();
         public List<MobileParty> Parties { get; } = new List<MobileParty>();
         public List<Hero> HeroesWithoutParty { get; } = new List<Hero>();
 
