@@ -173,7 +173,7 @@ namespace Banditry.Host
                     break;
                 case "cancel":
                     PartyScreen();
-                    PartyScreenManager.MyPartyScreenLogic = null;
+                    PartyScreenManager.CloseScreen();
                     Console.WriteLine("Party screen closed");
                     break;
                 default:
@@ -230,8 +230,9 @@ namespace Banditry.Host
 
         private static void ShowScreens(bool showClosed)
         {
-            ShowPartyScreen();
-            if (ScreenManager.TopScreen != null)
+            if (PartyScreenManager.MyPartyScreenLogic != null)
+                ShowPartyScreen();
+            else if (ScreenManager.TopScreen != null)
                 Console.WriteLine("Screen: " + ScreenManager.TopScreen.GetType().Name);
             else if (showClosed)
                 Console.WriteLine("Screen closed");

@@ -52,6 +52,7 @@ namespace Banditry.Screens
             // Restrictions are set again on each activation because OnDeactivate drops focus.
             _gauntletLayer.InputRestrictions.SetInputRestrictions(true, (InputUsageMask)7);
             _gauntletLayer.Input.RegisterHotKeyCategory(HotKeyManager.GetCategory("GenericCampaignPanelsGameKeyCategory"));
+            _gauntletLayer.IsFocusLayer = true;
             ScreenManager.TrySetFocus(_gauntletLayer);
         }
 

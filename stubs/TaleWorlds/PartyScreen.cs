@@ -1,6 +1,7 @@
 // Stand-in for the game's party screen (TaleWorlds.CampaignSystem): the given party on the left, the player's on the right.
 using System;
 using System.Collections.Generic;
+using TaleWorlds.Engine.Screens;
 
 namespace TaleWorlds.CampaignSystem
 {
@@ -11,6 +12,19 @@ namespace TaleWorlds.CampaignSystem
         public static void OpenScreenAsManageTroops(MobileParty leftParty)
         {
             MyPartyScreenLogic = new PartyScreenLogic(leftParty, MobileParty.MainParty);
+            ScreenManager.PushScreen(new PartyScreen());
+        }
+
+        // Closes the party screen, with or without Done.
+        public static void CloseScreen()
+        {
+            MyPartyScreenLogic = null;
+            ScreenManager.PopScreen();
+        }
+
+        // The party screen over the one that opened it.
+        private class PartyScreen : ScreenBase
+        {
         }
     }
 
@@ -75,7 +89,7 @@ namespace TaleWorlds.CampaignSystem
                 return;
             _rightParty.MemberRoster = MemberRosters[1];
             _rightParty.LeaderHero.Gold += PartyGoldChangeAmount;
-            PartyScreenManager.MyPartyScreenLogic = null;
+            PartyScreenManager.CloseScreen();
         }
 
         private static TroopRoster Copy(TroopRoster roster)

@@ -84,9 +84,11 @@ namespace TaleWorlds.Engine.Screens
             TopScreen?.OnFrameTick(dt);
         }
 
+        // Only a focus layer takes the focus.
         public static void TrySetFocus(GauntletLayer layer)
         {
-            FocusedLayer = layer;
+            if (layer.IsFocusLayer)
+                FocusedLayer = layer;
         }
 
         public static void TryLoseFocus(GauntletLayer layer)
