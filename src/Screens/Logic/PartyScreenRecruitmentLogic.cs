@@ -29,13 +29,12 @@ namespace Banditry.Screens.Logic
 
             // The party of a screen left without Done goes now; Done removes its own.
             _recruitsParty?.RemoveParty();
-            MobileParty hideoutGarrisonParty = MobileParty.Create("Recruits");
-            _recruitsParty = hideoutGarrisonParty;
-            hideoutGarrisonParty.Name = new TextObject("Recruits", null);
+            _recruitsParty = MobileParty.Create("Recruits");
+            _recruitsParty.Name = new TextObject("Recruits");
             // A temporary party carries the pool so the stock party screen can show it on the left
             // side.
-            hideoutGarrisonParty.MemberRoster.Add(recruitmentRoster);
-            PartyScreenManager.OpenScreenAsManageTroops(hideoutGarrisonParty);
+            _recruitsParty.MemberRoster.Add(recruitmentRoster);
+            PartyScreenManager.OpenScreenAsManageTroops(_recruitsParty);
             PartyScreenManager.MyPartyScreenLogic.Update += OnPartyScreenUpdate;
             PartyScreenManager.MyPartyScreenLogic.SetDoneHandler(OnDone);
         }
@@ -43,39 +42,39 @@ namespace Banditry.Screens.Logic
         private static void OnPartyScreenUpdate(PartyScreenLogic.PartyCommand command)
         {
             // The left-hand roster holds what is still left in the pool after the player's moves.
-            TroopRoster _updatedRoster = PartyScreenManager.MyPartyScreenLogic.MemberRosters[0];
-            TroopRoster _rosterDifference = new TroopRoster();
+            TroopRoster updatedRoster = PartyScreenManager.MyPartyScreenLogic.MemberRosters[0];
+            TroopRoster rosterDifference = new TroopRoster();
             // Rebuilt on each update from the original pool, so moving troops back and forth never
             // double counts.
             _updatedTroopRoster = new TroopRoster();
             _updatedTroopRoster.Add(_originalRecruitmentPool);
-            _rosterDifference.Add(_originalRecruitmentPool);
-            foreach (var element in _updatedRoster.Troops)
+            rosterDifference.Add(_originalRecruitmentPool);
+            foreach (var element in updatedRoster.Troops)
             {
                 int countToRemove;
                 // Removes the smaller of the remaining and original counts; this leaves exactly
                 // the troops taken. With 5 in the pool and 3 left, the difference is 2.
-                if (_updatedRoster.GetTroopCount(element) < _originalRecruitmentPool.GetTroopCount(element))
+                if (updatedRoster.GetTroopCount(element) < _originalRecruitmentPool.GetTroopCount(element))
                 {
-                    countToRemove = _updatedRoster.GetTroopCount(element);
+                    countToRemove = updatedRoster.GetTroopCount(element);
                 }
                 else
                 {
                     countToRemove = _originalRecruitmentPool.GetTroopCount(element);
                 }
-                if(_rosterDifference.Contains(element))
-                    _rosterDifference.RemoveTroop(element, countToRemove);
+                if(rosterDifference.Contains(element))
+                    rosterDifference.RemoveTroop(element, countToRemove);
             }
-            foreach (var element in _rosterDifference.Troops)
+            foreach (var element in rosterDifference.Troops)
             {
-                _updatedTroopRoster.RemoveTroop(element, _rosterDifference.GetTroopCount(element));
+                _updatedTroopRoster.RemoveTroop(element, rosterDifference.GetTroopCount(element));
             }
             var cost = 0;
             // The price is charged at the stock wage model's recruitment cost for each troop
             // taken, and it is negative because the player pays.
-            foreach (var element in _rosterDifference.Troops)
+            foreach (var element in rosterDifference.Troops)
             {
-                cost -= new TaleWorlds.CampaignSystem.SandBox.GameComponents.Party.DefaultPartyWageModel().GetTroopRecruitmentCost(element, Hero.MainHero, false) * _rosterDifference.GetTroopCount(element);
+                cost -= new TaleWorlds.CampaignSystem.SandBox.GameComponents.Party.DefaultPartyWageModel().GetTroopRecruitmentCost(element, Hero.MainHero, false) * rosterDifference.GetTroopCount(element);
             }
             // Calls a private method of the party screen logic by reflection so the screen shows
             // and charges the gold change.
@@ -84,7 +83,7 @@ namespace Banditry.Screens.Logic
 
         private static bool OnDone(TroopRoster leftMemberRoster, TroopRoster leftPrisonRoster,
             TroopRoster rightMemberRoster, TroopRoster rightPrisonRoster, bool isForced, List<MobileParty> leftParties,
-            List<MobileParty> rigthParties)
+            List<MobileParty> rightParties)
         {
             UpdateRealRoster();
             _recruitsParty.RemoveParty();
