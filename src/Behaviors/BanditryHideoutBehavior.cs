@@ -19,7 +19,7 @@ namespace Banditry.Behaviors
         /// Read once when the class loads, so later changes to the setting do not take effect until
         /// restart.
         /// </summary>
-        private static double _hideoutRecruitableRatio = BanditrySettings.Instance.HideoutRecruitableMultiplier;
+        private static double _hideoutRecruitableMultiplier = BanditrySettings.Instance.HideoutRecruitableMultiplier;
 
         /// <summary>
         /// Throws when the current settlement has no entry; a pool exists only after the player has
@@ -68,7 +68,7 @@ namespace Banditry.Behaviors
                     }
                 }
                 // Casts before dividing by ten: 23 troops at 2 gives 46/10, so 4.
-                var recruits = (int) (combinedPartiesTroopList.Count * _hideoutRecruitableRatio) / 10;
+                var recruits = (int) (combinedPartiesTroopList.Count * _hideoutRecruitableMultiplier) / 10;
                 // The pool grows by at most one random troop a day, and only while it is under the
                 // cap.
                 if (recruits > _hideoutDataDict[hideout].AvailableRecruits)
@@ -97,21 +97,21 @@ namespace Banditry.Behaviors
 
         private void InitializeRecruitmentPool(Settlement hideout)
         {
-            TroopRoster _combinedPartiesRoster = new TroopRoster();
+            TroopRoster combinedPartiesRoster = new TroopRoster();
             foreach (var party in hideout.Parties)
             {
                 if (!party.IsMainParty && party.IsBandit)
                 {
-                    _combinedPartiesRoster.Add(party.MemberRoster);
+                    combinedPartiesRoster.Add(party.MemberRoster);
                 }
             }
 
             TroopRoster recruitmentRoster = new TroopRoster();
-            foreach (var character in _combinedPartiesRoster.Troops)
+            foreach (var character in combinedPartiesRoster.Troops)
             {
                 // Each troop type is rounded down on its own, so types with fewer than 5 troops at
                 // 2 give none.
-                recruitmentRoster.AddToCounts(character, (int)((_combinedPartiesRoster.GetTroopCount(character)*_hideoutRecruitableRatio)/10));
+                recruitmentRoster.AddToCounts(character, (int)((combinedPartiesRoster.GetTroopCount(character)*_hideoutRecruitableMultiplier)/10));
             }
 
             _hideoutDataDict.Add(hideout.StringId, new HideoutData(hideout.StringId, recruitmentRoster));

@@ -42,9 +42,9 @@ namespace Banditry.Behaviors
         private void OnDailyTick()
         {
             // Keys are only read in this loop; the dictionary is not changed.
-            foreach (String townName in _townDataDict.Keys)
+            foreach (String townId in _townDataDict.Keys)
             {
-                Settlement settlement = Settlement.Find(townName);
+                Settlement settlement = Settlement.Find(townId);
                 var recruitmentPoolIncreaseAmount = 0;
                 foreach (var hero in settlement.HeroesWithoutParty)
                 {
@@ -62,9 +62,9 @@ namespace Banditry.Behaviors
                 {
                     if (hero.IsGangLeader && !(hero.GetRelation(Hero.MainHero) < 0))
                     {
-                        if (recruitmentPoolIncreaseAmount > _townDataDict[townName].AvailableRecruits)
+                        if (recruitmentPoolIncreaseAmount > _townDataDict[townId].AvailableRecruits)
                         {
-                            MBModUtils.AddTroopsToRoster(_townDataDict[townName].RecruitmentPool, "looter", 1);
+                            MBModUtils.AddTroopsToRoster(_townDataDict[townId].RecruitmentPool, "looter", 1);
                         }
                     }
                 }
