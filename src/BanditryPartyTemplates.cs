@@ -40,8 +40,8 @@ namespace Banditry
             {
                 try
                 {
-                    var enabledFile = System.IO.Directory.GetParent(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath).Parent.Parent.GetDirectories("ModuleData")[0].GetFiles("BanditryPartyTemplates_disabled.xml")[0];
-                    enabledFile.MoveTo(enabledFile.FullName.Replace("BanditryPartyTemplates_disabled", "BanditryPartyTemplates"));
+                    var disabledFile = System.IO.Directory.GetParent(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath).Parent.Parent.GetDirectories("ModuleData")[0].GetFiles("BanditryPartyTemplates_disabled.xml")[0];
+                    disabledFile.MoveTo(disabledFile.FullName.Replace("BanditryPartyTemplates_disabled", "BanditryPartyTemplates"));
                 }
                 catch
                 {
@@ -79,7 +79,7 @@ namespace Banditry
         {
             try
             {
-                var enabledFile = System.IO.Directory.GetParent(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath).Parent.Parent.GetDirectories("ModuleData")[0].GetFiles("BanditryPartyTemplates_disabled.xml")[0];
+                var disabledFile = System.IO.Directory.GetParent(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath).Parent.Parent.GetDirectories("ModuleData")[0].GetFiles("BanditryPartyTemplates_disabled.xml")[0];
                 return true;
             }
             catch
