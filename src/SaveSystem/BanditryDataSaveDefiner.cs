@@ -13,7 +13,7 @@ namespace Banditry.SaveSystem
         /// these types.
         /// </summary>
         private const int saveBaseId = 358923857;
-        public BanditryDataSaveDefiner() : base(358923857)
+        public BanditryDataSaveDefiner() : base(saveBaseId)
         {
         }
 

@@ -42,7 +42,7 @@ namespace Banditry.Screens
 
             AddLayer(_gauntletLayer);
 
-            _gauntletLayer.InputRestrictions.SetInputRestrictions(true, (InputUsageMask)7);
+            _gauntletLayer.InputRestrictions.SetInputRestrictions(true, InputUsageMask.All);
             _movie = _gauntletLayer.LoadMovie("HideoutScreen", _dataSource);
         }
 
@@ -50,7 +50,7 @@ namespace Banditry.Screens
         {
             base.OnActivate();
             // Restrictions are set again on each activation because OnDeactivate drops focus.
-            _gauntletLayer.InputRestrictions.SetInputRestrictions(true, (InputUsageMask)7);
+            _gauntletLayer.InputRestrictions.SetInputRestrictions(true, InputUsageMask.All);
             _gauntletLayer.Input.RegisterHotKeyCategory(HotKeyManager.GetCategory("GenericCampaignPanelsGameKeyCategory"));
             _gauntletLayer.IsFocusLayer = true;
             ScreenManager.TrySetFocus(_gauntletLayer);
