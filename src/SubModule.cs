@@ -13,14 +13,9 @@ using TaleWorlds.SaveSystem;
 
 namespace Banditry
 {
-    using Behaviors;
     using ModLib.Definitions;
     using ModLib.Definitions.Attributes;
     using System.Xml.Serialization;
-    using TaleWorlds.MountAndBlade;
-    using HarmonyLib;
-    using TaleWorlds.Core;
-    using TaleWorlds.CampaignSystem;
 
     /// <summary>
     /// Settings persisted through ModLib; the ID must stay equal to InstanceID so the saved
