@@ -64,7 +64,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J1_J2_ModuleLoadsAndSwitchesThePartyTemplatesAtTheMainMenu()
+        public void ModuleLoadsAndSwitchesThePartyTemplatesAtTheMainMenu()
         {
             var enabled = Path.Combine(ModuleCopy, "ModuleData", "BanditryPartyTemplates.xml");
             var disabled = Path.Combine(ModuleCopy, "ModuleData", "BanditryPartyTemplates_disabled.xml");
@@ -87,7 +87,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J3_SettingsComeFromTheSavedFileOrTheDefaults()
+        public void SettingsComeFromTheSavedFileOrTheDefaults()
         {
             var host = Start("<HideoutRecruitableMultiplier>3.5</HideoutRecruitableMultiplier>" + Deactivate);
             var instance = host.SubModule.GetType().Assembly.GetType("Banditry.BanditrySettings").GetProperty("Instance");
@@ -102,7 +102,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J4_CampaignStartAddsTheBehavioursAndTheDeactivationOnlyWhenAsked()
+        public void CampaignStartAddsTheBehavioursAndTheDeactivationOnlyWhenAsked()
         {
             var host = Start(null);
             Assert.Equal("Campaign started: BanditryMenuBehavior, BanditryHideoutBehavior, BanditryTownBehavior\n",
@@ -123,7 +123,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J5_HideoutPoolIsMadeOnFirstEntryGrowsDailyUnderTheCapAndIsDroppedWhenCleared()
+        public void HideoutPoolIsMadeOnFirstEntryGrowsDailyUnderTheCapAndIsDroppedWhenCleared()
         {
             var host = Start(null, "troop j5_bandit 1", "troop j5_thug 1", "troop j5_looter 0", "hideout j5_hideout Looters",
                 "party j5_party j5_hideout j5_bandit 12 j5_thug 4 j5_looter 7", "main j5_bandit 10", "start", "enter j5_hideout");
@@ -142,7 +142,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J6_TownPoolComesFromGangLeadersByRelationAndGrowsDaily()
+        public void TownPoolComesFromGangLeadersByRelationAndGrowsDaily()
         {
             var host = Start(null, "troop looter 0", "town j6_town", "gangleader Gus j6_town 40", "gangleader Neg j6_town -5",
                 "start", "enter j6_town");
@@ -157,7 +157,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J7_MenusOfferRecruitingOverTheCurrentSettlementsPool()
+        public void MenusOfferRecruitingOverTheCurrentSettlementsPool()
         {
             var host = Start(null, "troop looter 0", "troop j7_bandit 1", "town j7_town", "gangleader Gus j7_town 0",
                 "hideout j7_hideout Looters", "party j7_party j7_hideout j7_bandit 10", "main j7_bandit 1", "start");
@@ -168,7 +168,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J8_RecruitingChargesTheCostAndDoneWritesThePoolBack()
+        public void RecruitingChargesTheCostAndDoneWritesThePoolBack()
         {
             var host = Start(null, "troop looter 1", "troop j8_bandit 2", "town j8_town", "gangleader Gus j8_town 40",
                 "gangleader Zed j8_town 0", "hideout j8_hideout Looters", "party j8_party j8_hideout j8_bandit 10", "gold 100",
@@ -184,7 +184,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J9_PoolsSurviveSaveAndLoadAndUndeclaredTypesAreRefused()
+        public void PoolsSurviveSaveAndLoadAndUndeclaredTypesAreRefused()
         {
             var file = Path.Combine(SettingsFolder, "j9.sav");
             var host = Start(null, "troop looter 0", "troop j9_bandit 1", "town j9_town", "gangleader Gus j9_town 40",
@@ -200,7 +200,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J10_SessionLaunchStripsTheModsTroopsFromEveryParty()
+        public void SessionLaunchStripsTheModsTroopsFromEveryParty()
         {
             var host = Start(Deactivate, "troop ransacker 2", "troop pillager 2", "troop scrimmager 2", "troop manslayer 3", "troop vandal 3",
                 "troop j10_keep 1", "town j10_town", "party j10_party j10_town ransacker 3 j10_keep 2 manslayer 1",
@@ -213,7 +213,7 @@ namespace Banditry.Tests
         }
 
         [Fact]
-        public void J11_HideoutScreenShowsThePoolRecruitsAndCloses()
+        public void HideoutScreenShowsThePoolRecruitsAndCloses()
         {
             var host = Start(null, "troop j11_bandit 1", "hideout j11_hideout Sea_Raiders", "party j11_party j11_hideout j11_bandit 20",
                 "main j11_bandit 4", "start", "enter j11_hideout");
