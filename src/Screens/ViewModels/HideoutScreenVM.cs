@@ -33,7 +33,7 @@ namespace Banditry.Screens.ViewModels
         {
             get
             {
-                return string.Format("{0} recruits available.", (BanditryHideoutBehavior.CurrentHideoutData.AvailableRecruits).ToString());
+                return string.Format("{0} recruits available.", BanditryHideoutBehavior.CurrentHideoutData.AvailableRecruits.ToString());
             }
         }
 
@@ -42,7 +42,7 @@ namespace Banditry.Screens.ViewModels
         {
             get
             {
-                return string.Format("{0} total troops currently in this hideout.", (BanditryHideoutBehavior.CurrentHideoutData.TotalTroopCount).ToString());
+                return string.Format("{0} total troops currently in this hideout.", BanditryHideoutBehavior.CurrentHideoutData.TotalTroopCount.ToString());
             }
         }
 
