@@ -125,76 +125,76 @@ namespace Banditry.Tests
         [Fact]
         public void HideoutPoolIsMadeOnFirstEntryGrowsDailyUnderTheCapAndIsDroppedWhenCleared()
         {
-            var host = Start(null, "troop j5_bandit 1", "troop j5_thug 1", "troop j5_looter 0", "hideout j5_hideout Looters",
-                "party j5_party j5_hideout j5_bandit 12 j5_thug 4 j5_looter 7", "main j5_bandit 10", "start", "enter j5_hideout");
+            var host = Start(null, "troop pool_bandit 1", "troop pool_thug 1", "troop pool_looter 0", "hideout pool_hideout Looters",
+                "party pool_party pool_hideout pool_bandit 12 pool_thug 4 pool_looter 7", "main pool_bandit 10", "start", "enter pool_hideout");
             // 23 bandits at 2: 12 give 2, 4 give none, 7 give 1; the player's party is not counted.
-            Assert.Equal("j5_bandit x2, j5_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
+            Assert.Equal("pool_bandit x2, pool_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
             Run(host, "tick 1");
             Assert.EndsWith(" = 4", Pool(host, "hideout_inspect_menu"));
             Run(host, "tick 1");
             Assert.EndsWith(" = 4", Pool(host, "hideout_inspect_menu"));
             // A new campaign in the same run starts from a new pool.
-            Run(host, "leave", "start", "enter j5_hideout");
-            Assert.Equal("j5_bandit x2, j5_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
-            Assert.Contains("error: The given key 'j5_hideout' was not present", Run(host, "clear j5_hideout", "tick 1", "option hideout_inspect_menu"));
-            Run(host, "enter j5_hideout");
-            Assert.Equal("j5_bandit x2, j5_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
+            Run(host, "leave", "start", "enter pool_hideout");
+            Assert.Equal("pool_bandit x2, pool_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
+            Assert.Contains("error: The given key 'pool_hideout' was not present", Run(host, "clear pool_hideout", "tick 1", "option hideout_inspect_menu"));
+            Run(host, "enter pool_hideout");
+            Assert.Equal("pool_bandit x2, pool_looter x1 = 3", Pool(host, "hideout_inspect_menu"));
         }
 
         [Fact]
         public void TownPoolComesFromGangLeadersByRelationAndGrowsDaily()
         {
-            var host = Start(null, "troop looter 0", "town j6_town", "gangleader Gus j6_town 40", "gangleader Neg j6_town -5",
-                "start", "enter j6_town");
+            var host = Start(null, "troop looter 0", "town gang_town", "gangleader Gus gang_town 40", "gangleader Neg gang_town -5",
+                "start", "enter gang_town");
             Assert.Equal("looter x4 = 4", Pool(host, "town_recruit_menu"));
             // The cap becomes 4 + 1 (relation 5) + 6 (relation 90); each of the three adds one a day while under it.
-            Run(host, "gangleader Low j6_town 5", "gangleader Ally j6_town 90", "tick 1");
+            Run(host, "gangleader Low gang_town 5", "gangleader Ally gang_town 90", "tick 1");
             Assert.Equal("looter x7 = 7", Pool(host, "town_recruit_menu"));
             Run(host, "tick 2");
             Assert.Equal("looter x11 = 11", Pool(host, "town_recruit_menu"));
-            Run(host, "option town_recruit_menu", "move looter 5", "done", "leave", "start", "enter j6_town");
+            Run(host, "option town_recruit_menu", "move looter 5", "done", "leave", "start", "enter gang_town");
             Assert.Equal("looter x11 = 11", Pool(host, "town_recruit_menu"));
         }
 
         [Fact]
         public void MenusOfferRecruitingOverTheCurrentSettlementsPool()
         {
-            var host = Start(null, "troop looter 0", "troop j7_bandit 1", "town j7_town", "gangleader Gus j7_town 0",
-                "hideout j7_hideout Looters", "party j7_party j7_hideout j7_bandit 10", "main j7_bandit 1", "start");
-            Assert.Equal("Entered j7_town\ntown_recruit_menu: Recruit from gangleaders\nParty screen: left looter x1; right j7_bandit x1; gold change 0\n",
-                Run(host, "enter j7_town", "menu", "option town_recruit_menu").Replace("\r", ""));
-            Assert.Equal("Party screen closed\nEntered j7_hideout\nhideout_inspect_menu: Recruits bandits\nhideout_screen_menu: Inspect hideout\nParty screen: left j7_bandit x2; right j7_bandit x1; gold change 0\n",
-                Run(host, "cancel", "leave", "enter j7_hideout", "menu", "option hideout_inspect_menu").Replace("\r", ""));
+            var host = Start(null, "troop looter 0", "troop menu_bandit 1", "town menu_town", "gangleader Gus menu_town 0",
+                "hideout menu_hideout Looters", "party menu_party menu_hideout menu_bandit 10", "main menu_bandit 1", "start");
+            Assert.Equal("Entered menu_town\ntown_recruit_menu: Recruit from gangleaders\nParty screen: left looter x1; right menu_bandit x1; gold change 0\n",
+                Run(host, "enter menu_town", "menu", "option town_recruit_menu").Replace("\r", ""));
+            Assert.Equal("Party screen closed\nEntered menu_hideout\nhideout_inspect_menu: Recruits bandits\nhideout_screen_menu: Inspect hideout\nParty screen: left menu_bandit x2; right menu_bandit x1; gold change 0\n",
+                Run(host, "cancel", "leave", "enter menu_hideout", "menu", "option hideout_inspect_menu").Replace("\r", ""));
         }
 
         [Fact]
         public void RecruitingChargesTheCostAndDoneWritesThePoolBack()
         {
-            var host = Start(null, "troop looter 1", "troop j8_bandit 2", "town j8_town", "gangleader Gus j8_town 40",
-                "gangleader Zed j8_town 0", "hideout j8_hideout Looters", "party j8_party j8_hideout j8_bandit 10", "gold 100",
-                "start", "enter j8_town");
+            var host = Start(null, "troop looter 1", "troop buy_bandit 2", "town buy_town", "gangleader Gus buy_town 40",
+                "gangleader Zed buy_town 0", "hideout buy_hideout Looters", "party buy_party buy_hideout buy_bandit 10", "gold 100",
+                "start", "enter buy_town");
             Assert.Contains("left looter x3; right looter x2; gold change -60", Run(host, "option town_recruit_menu", "move looter 2", "cancel"));
             Assert.Equal("looter x5 = 5", Pool(host, "town_recruit_menu"));
             Run(host, "option town_recruit_menu", "move looter 2", "done");
             Assert.Equal("looter x3 = 3", Pool(host, "town_recruit_menu"));
-            Run(host, "leave", "enter j8_hideout", "option hideout_inspect_menu", "move j8_bandit 1", "done");
+            Run(host, "leave", "enter buy_hideout", "option hideout_inspect_menu", "move buy_bandit 1", "done");
             Assert.DoesNotContain(MobileParty.All, party => party.StringId == "Recruits");
-            Assert.Equal("j8_bandit x1 = 1", Pool(host, "hideout_inspect_menu"));
-            Assert.Equal("main members: looter x2, j8_bandit x1; prisoners: none; gold: -10\n", Run(host, "show main").Replace("\r", ""));
+            Assert.Equal("buy_bandit x1 = 1", Pool(host, "hideout_inspect_menu"));
+            Assert.Equal("main members: looter x2, buy_bandit x1; prisoners: none; gold: -10\n", Run(host, "show main").Replace("\r", ""));
         }
 
         [Fact]
         public void PoolsSurviveSaveAndLoadAndUndeclaredTypesAreRefused()
         {
-            var file = Path.Combine(SettingsFolder, "j9.sav");
-            var host = Start(null, "troop looter 0", "troop j9_bandit 1", "town j9_town", "gangleader Gus j9_town 40",
-                "hideout j9_hideout Looters", "party j9_party j9_hideout j9_bandit 10", "start", "enter j9_town", "leave", "enter j9_hideout",
-                "save " + file, "option hideout_inspect_menu", "move j9_bandit 2", "done", "leave", "enter j9_town",
+            var file = Path.Combine(SettingsFolder, "save.sav");
+            var host = Start(null, "troop looter 0", "troop save_bandit 1", "town save_town", "gangleader Gus save_town 40",
+                "hideout save_hideout Looters", "party save_party save_hideout save_bandit 10", "start", "enter save_town", "leave", "enter save_hideout",
+                "save " + file, "option hideout_inspect_menu", "move save_bandit 2", "done", "leave", "enter save_town",
                 "option town_recruit_menu", "move looter 4", "done");
-            host = Start(null, "load " + file, "enter j9_town");
+            host = Start(null, "load " + file, "enter save_town");
             Assert.Equal("looter x4 = 4", Pool(host, "town_recruit_menu"));
-            Run(host, "leave", "enter j9_hideout");
-            Assert.Equal("j9_bandit x2 = 2", Pool(host, "hideout_inspect_menu"));
+            Run(host, "leave", "enter save_hideout");
+            Assert.Equal("save_bandit x2 = 2", Pool(host, "hideout_inspect_menu"));
             var undeclared = new List<int>();
             Assert.Throws<InvalidOperationException>(() => new SaveData(new XElement("Save"), false).SyncData("key", ref undeclared));
         }
@@ -203,24 +203,24 @@ namespace Banditry.Tests
         public void SessionLaunchStripsTheModsTroopsFromEveryParty()
         {
             var host = Start(Deactivate, "troop ransacker 2", "troop pillager 2", "troop scrimmager 2", "troop manslayer 3", "troop vandal 3",
-                "troop j10_keep 1", "town j10_town", "party j10_party j10_town ransacker 3 j10_keep 2 manslayer 1",
-                "prisoner j10_party vandal 4 pillager 1 j10_keep 1", "main scrimmager 2 j10_keep 5",
-                "prisoner j10_town vandal 2 j10_keep 3");
+                "troop strip_keep 1", "town strip_town", "party strip_party strip_town ransacker 3 strip_keep 2 manslayer 1",
+                "prisoner strip_party vandal 4 pillager 1 strip_keep 1", "main scrimmager 2 strip_keep 5",
+                "prisoner strip_town vandal 2 strip_keep 3");
             Assert.Contains("Successfully removed mod data from current save!", Run(host, "start"));
-            Assert.Equal("j10_party members: j10_keep x2; prisoners: j10_keep x1\nmain members: j10_keep x5; prisoners: none; gold: 0\n",
-                Run(host, "show j10_party", "show main").Replace("\r", ""));
-            Assert.Equal("j10_keep x3", GameHost.Describe(Settlement.Find("j10_town").Party.PrisonRoster));
+            Assert.Equal("strip_party members: strip_keep x2; prisoners: strip_keep x1\nmain members: strip_keep x5; prisoners: none; gold: 0\n",
+                Run(host, "show strip_party", "show main").Replace("\r", ""));
+            Assert.Equal("strip_keep x3", GameHost.Describe(Settlement.Find("strip_town").Party.PrisonRoster));
         }
 
         [Fact]
         public void HideoutScreenShowsThePoolRecruitsAndCloses()
         {
-            var host = Start(null, "troop j11_bandit 1", "hideout j11_hideout Sea_Raiders", "party j11_party j11_hideout j11_bandit 20",
-                "main j11_bandit 4", "start", "enter j11_hideout");
+            var host = Start(null, "troop screen_bandit 1", "hideout screen_hideout Sea_Raiders", "party screen_party screen_hideout screen_bandit 20",
+                "main screen_bandit 4", "start", "enter screen_hideout");
             Assert.Contains("hideout_screen_menu: Inspect hideout", Run(host, "menu"));
             Assert.Equal("Screen: HideoutScreen\nSea_Raiders\n4 recruits available.\n24 total troops currently in this hideout.\n"
                 + "[OpenRecruitScreenInHideout]\nRecruit\n[ExecuteDone]\nDone\n", Run(host, "option hideout_screen_menu", "screen").Replace("\r", ""));
-            Assert.Contains("Party screen: left j11_bandit x4; right j11_bandit x4", Run(host, "click OpenRecruitScreenInHideout", "cancel"));
+            Assert.Contains("Party screen: left screen_bandit x4; right screen_bandit x4", Run(host, "click OpenRecruitScreenInHideout", "cancel"));
             Assert.EndsWith("Screen closed\n", Run(host, "key Exit").Replace("\r", ""));
             Assert.EndsWith("Screen closed\n", Run(host, "option hideout_screen_menu", "click ExecuteDone").Replace("\r", ""));
         }
