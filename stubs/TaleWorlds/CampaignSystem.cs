@@ -145,7 +145,7 @@ namespace TaleWorlds.CampaignSystem
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    // The rosters of a mobile party or of a settlement (its garrison's home and its dungeon).
+    // The rosters of a mobile party or of a settlement (a town's prison roster is its dungeon).
     public class PartyBase
     {
         public TroopRoster MemberRoster { get; set; } = new TroopRoster();
